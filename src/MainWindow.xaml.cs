@@ -45,6 +45,8 @@ namespace WallDreamer
             {
                 // ignored
             }
+#else
+            new SdkDebugWindow { Owner = this }.Show();
 #endif
         }
 

@@ -1,3 +1,4 @@
+using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
@@ -31,7 +32,7 @@ namespace WallDreamer
 
         private void GetStatusButton_OnClick(object sender, RoutedEventArgs e)
         {
-            AppStoreNative.Instance.GetLoginStatus();
+            MessageBox.Show(JsonSerializer.Serialize(AppStoreNative.Instance.GetLoginStatus()));
         }
     }
 }
