@@ -405,7 +405,7 @@ namespace WallDreamer
         {
             try
             {
-                var client = new WebClient();
+                using var client = new WebClient();
                 await client.DownloadFileTaskAsync(url, path);
                 return SuccessJson(path);
             }
