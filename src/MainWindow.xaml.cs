@@ -77,7 +77,6 @@ namespace WallDreamer
         private void CoreWebView2OnContextMenuRequested(object sender, CoreWebView2ContextMenuRequestedEventArgs args)
         {
             var menuItems = args.MenuItems;
-            var kind = args.ContextMenuTarget.Kind;
             var removeMenuNames = new[]
             {
                 "openLinkInNewWindow",
@@ -98,21 +97,21 @@ namespace WallDreamer
             {
                 if (removeMenuNames.Contains(menuItems[i].Name)) menuItems.RemoveAt(i);
             }
-            CoreWebView2ContextMenuItemKind? first = null;
+            CoreWebView2ContextMenuItemKind? nextKind = null;
             for (var i = menuItems.Count - 1; i >= 0; i--)
             {
-                var kind2 = menuItems[i].Kind;
-                if (first == null && kind2 == CoreWebView2ContextMenuItemKind.Separator)
+                var kind = menuItems[i].Kind;
+                if (nextKind == null && kind == CoreWebView2ContextMenuItemKind.Separator)
                 {
                     menuItems.RemoveAt(i);
                 }
-                else if (kind2 == CoreWebView2ContextMenuItemKind.Separator &&
-                         first == CoreWebView2ContextMenuItemKind.Separator)
+                else if (kind == CoreWebView2ContextMenuItemKind.Separator &&
+                         nextKind == CoreWebView2ContextMenuItemKind.Separator)
                 {
                     menuItems.RemoveAt(i);
                 }
 
-                first = kind2;
+                nextKind = kind;
             }
         }
 
