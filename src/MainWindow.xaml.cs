@@ -117,12 +117,12 @@ namespace WallDreamer
 
         private void MainWebView_OnNavigationStarting(object sender, CoreWebView2NavigationStartingEventArgs e)
         {
-            var uri = new Uri(_baseUrl);
-            var uri2 = new Uri(e.Uri);
-            if (uri.Port == uri2.Port && uri.Host == uri2.Host && uri.Scheme == uri2.Scheme)
+            var baseUri = new Uri(_baseUrl);
+            var targetUri = new Uri(e.Uri);
+            if (baseUri.Port == targetUri.Port && baseUri.Host == targetUri.Host && baseUri.Scheme == targetUri.Scheme)
                 return;
             e.Cancel = true;
-            switch (uri2.Scheme)
+            switch (targetUri.Scheme)
             {
                 case "http":
                 case "https":
