@@ -328,10 +328,10 @@ namespace WallDreamer
                 { "success", false },
                 { "message", ex.InnerException == null ? ex.Message : ex.InnerException.Message }
             };
-            if (ex.InnerException is AppStoreNative.SdkException sdkException)
+            if (ex.InnerException is AppStoreNative.SdkException innerSdkException)
+                json.Add("error", innerSdkException.ErrorCode);
+            else if (ex is AppStoreNative.SdkException sdkException)
                 json.Add("error", sdkException.ErrorCode);
-            else if (ex is AppStoreNative.SdkException sdkException1)
-                json.Add("error", sdkException1.ErrorCode);
             else json.Add("error", 500);
             return JsonSerializer.Serialize(json);
         }
