@@ -294,7 +294,7 @@ namespace WallDreamer
         {
             try
             {
-                return SuccessJson(action?.DynamicInvoke(Array.Empty<object>()));
+                return SuccessJson(action?.DynamicInvoke());
             }
             catch (Exception ex)
             {
