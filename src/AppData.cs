@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace WallDreamer
@@ -7,11 +8,11 @@ namespace WallDreamer
     /// </summary>
     public class AppData
     {
-        private static readonly System.Lazy<AppData> _lazy = new(() => new AppData());
+        private static readonly Lazy<AppData> _lazy = new(() => new AppData());
         private readonly string _path;
         private AppData()
         {
-            var path = System.IO.Path.Join(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
+            var path = System.IO.Path.Join(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                 "WallDreamer", @"Data");
             Directory.CreateDirectory(path);
             _path = path;

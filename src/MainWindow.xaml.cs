@@ -35,7 +35,7 @@ namespace WallDreamer
                 using (var mgr = new UpdateManager("https://updates.example/walldreamer/"))
                 {
                     var update = await mgr.UpdateApp();
-                    if (update != null && System.Windows.MessageBox.Show("已为您准备好新版本，是否重新启动应用以使用新版本？\r\n重新启动应用可能导致当前进度丢失，请保存数据后再重新启动。", "小猴智画", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                    if (update != null && MessageBox.Show("已为您准备好新版本，是否重新启动应用以使用新版本？\r\n重新启动应用可能导致当前进度丢失，请保存数据后再重新启动。", "小猴智画", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
                         UpdateManager.RestartApp();
                     }
@@ -418,7 +418,7 @@ namespace WallDreamer
         {
             return ReturnJson(() =>
             {
-                var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Control Panel\\Desktop", true);
+                var key = Registry.CurrentUser.OpenSubKey("Control Panel\\Desktop", true);
                 if (key != null)
                 {
                     key.SetValue(@"WallpaperStyle", style);
